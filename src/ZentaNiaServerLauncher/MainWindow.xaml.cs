@@ -86,6 +86,8 @@ namespace WpfApplication
             Local = new List<string>();
             Tag = new List<string>();
 
+            bIsDev = Array.IndexOf(Environment.GetCommandLineArgs(), "-dev") > 0;
+
             MapMaxPlayer.Add("OM2_TheBridge=10");
             MapMaxPlayer.Add("DM_NagasPit=8");
             MapMaxPlayer.Add("RM_SteamCanal=8");
@@ -158,8 +160,8 @@ namespace WpfApplication
                 if (LoadTempData != null)
                 {
                     ServerName_Text.Text = LoadTempData.ServerName;
-                    MaxPlayer_CBBx.SelectedItem = LoadTempData.MaxPlayer;
                     Map_CBBx.SelectedItem = LoadTempData.MapName;
+                    MaxPlayer_CBBx.SelectedItem = LoadTempData.MaxPlayer;
                     Local_CBBx.SelectedItem = LoadTempData.LocalName;
                     LanGame_CkBx.IsChecked = LoadTempData.IsLanGame;
                     ResX_Text.Text = LoadTempData.ResX.ToString();
@@ -500,6 +502,7 @@ namespace WpfApplication
 			        }
 
 			        System.Console.WriteLine("{0} {1}", cmd_path, server_ip);
+			        Process.Start(cmd_path, server_ip);
                 }
         }
 
