@@ -138,7 +138,7 @@ namespace WpfApplication
                 return;
             }
 
-            if (File.Exists(TempDataFileName))
+            if (File.Exists(TempDataFileName) && new FileInfo(TempDataFileName).Length != 0)
             {
                 Stream LoadTempFilestream = new FileStream(TempDataFileName, FileMode.Open);
                 XmlSerializer LoadTempdeserializer = new XmlSerializer(typeof(PrevData));
@@ -225,12 +225,12 @@ namespace WpfApplication
 
             PrevData TempData = new PrevData();
             TempData.ServerName = ServerName_Text.Text;
-            TempData.MapName = Map_CBBx.SelectedItem.ToString();
-            TempData.MaxPlayer = (int)MaxPlayer_CBBx.SelectedItem;
-            TempData.LocalName = Local_CBBx.SelectedItem.ToString();
+            TempData.MapName = Convert.ToString(Map_CBBx.SelectedItem);
+            TempData.MaxPlayer = Convert.ToInt32(MaxPlayer_CBBx.SelectedItem);
+            TempData.LocalName = Convert.ToString(Local_CBBx.SelectedItem);
             TempData.IsLanGame = LanGame_CkBx.IsChecked.Value;
-            TempData.ResX = int.Parse(ResX_Text.Text);
-            TempData.ResY = int.Parse(ResY_Text.Text);
+            int.TryParse(ResX_Text.Text, out TempData.ResX);
+            int.TryParse(ResY_Text.Text, out TempData.ResY);
 
             bf.Serialize(TempDatastream, TempData);
             TempDatastream.Close();
@@ -328,6 +328,18 @@ namespace WpfApplication
             if (ServerName_Text.Text == "")
             {
                 System.Windows.MessageBox.Show("Must Input ServerName", "Error");
+                return;
+            }
+
+            if (Map_CBBx.SelectedItem == null || Local_CBBx.SelectedItem == null)
+            {
+                System.Windows.MessageBox.Show("Must Select Map and Region", "Error");
+                return;
+            }
+
+            if (int.TryParse(PortNum_Text.Text, out _) == false)
+            {
+                System.Windows.MessageBox.Show("Must Input Port Num", "Error");
                 return;
             }
 
