@@ -301,7 +301,6 @@ namespace WpfApplication
 		{
 			TextBox Inst = sender as TextBox;
 			int cursor = Inst.SelectionStart;
-			int selectionlen = Inst.SelectionLength;
 
 			string str = string.Empty;
 			char[] chararry = Inst.Text.ToCharArray();
@@ -522,7 +521,6 @@ namespace WpfApplication
         {
             TextBox Inst = sender as TextBox;
             int cursor = Inst.SelectionStart;
-            int selectionlen = Inst.SelectionLength;
 
             string str = string.Empty;
             char[] chararry = Inst.Text.ToCharArray();
@@ -543,7 +541,6 @@ namespace WpfApplication
         {
             TextBox Inst = sender as TextBox;
             int cursor = Inst.SelectionStart;
-            int selectionlen = Inst.SelectionLength;
 
             string str = string.Empty;
             char[] chararry = Inst.Text.ToCharArray();
